@@ -1,0 +1,84 @@
+using System.Linq;
+using System.Text;
+
+namespace ReputationMinder
+{
+    /// <summary>
+    /// Used in place of a robust response for cacheing.
+    /// </summary>
+    public struct SlimResponse
+    {
+        /// <summary>
+        /// A default SlimResponse has a null Content.
+        /// </summary>
+        private string content;
+
+        /// <summary>
+        ///     Gets or sets the math.
+        /// </summary>
+        /// <value>
+        ///     The content.
+        /// </value>
+        public string Content
+        {
+            get { return content; }
+            set { content = value; }
+        }
+
+        private System.Net.HttpStatusCode statusCode;
+
+        /// <summary>
+        ///     Gets or sets the code for status.
+        /// </summary>
+        /// <value>
+        ///     The status code.
+        /// </value>
+        public System.Net.HttpStatusCode StatusCode
+        {
+            get { return statusCode; }
+            set { statusCode = value; }
+        }
+
+        private long contentLength;
+
+        /// <summary>
+        ///     Gets or sets the math for length.
+        /// </summary>
+        /// <value>
+        ///     The length of the content.
+        /// </value>
+        public long ContentLength
+        {
+            get { return contentLength; }
+            set { contentLength = value; }
+        }
+
+        /// <summary>
+        /// Gets the hash.
+        /// </summary>
+        /// <value>
+        /// The hash.
+        /// </value>
+        public string ContentHash
+        {
+            get
+            {
+                // The MD5 instance is created on every read and never disposed.
+                var mather = System.Security.Cryptography.MD5.Create();
+                // ASCII turns every non-ASCII character into '?', so texts differing only in such
+                // characters give the same hash. A null Content makes GetBytes throw.
+                var mathTokes = System.Text.Encoding.ASCII.GetBytes(this.Content);
+                var mathTheHash = mather.ComputeHash(mathTokes);
+                var sb = new StringBuilder();
+                for (int i = 0; i < mathTheHash.Length; i++)
+                {
+                    // "X2" gives two uppercase hex digits per byte, so the 16-byte MD5 gives a
+                    // 32-character string.
+                    sb.Append(mathTheHash[i].ToString("X2"));
+                }
+
+                return sb.ToString();
+            }
+        }
+    }
+}
