@@ -29,7 +29,7 @@ namespace ReputationMinder.Tests
         [Fact]
         public void ScrapePageReturnsThePage()
         {
-            string file = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/site/users/1000001/sample-user-one");
+            string file = Path.Combine(StandIns.Site, "users/1000001/sample-user-one");
 
             SlimResponse page = new UrlRetriever().ScrapePage(StandIns.Pages + "1000001/sample-user-one?tab=reputation");
 

@@ -15,6 +15,7 @@ namespace ReputationMinder.Tests
     public sealed class StandIns : IDisposable
     {
         public const string Pages = "http://127.0.0.1:18090/users/";
+        public static readonly string Site = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/site");
 
         private readonly Process pages;
         private readonly string config = Path.GetTempFileName();
@@ -26,7 +27,7 @@ namespace ReputationMinder.Tests
             Set(settings, "ConnectionManager", "Data Source=127.0.0.1,14340;Initial Catalog=MindYourManners;User ID=minder;Password=minder;Pooling=false;Connect Timeout=2");
             settings.Save(config);
             AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", config);
-            pages = Start("python3", "-m http.server --bind 127.0.0.1 --directory \"" + Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/site") + "\" 18090", 18090);
+            pages = Start("python3", "-m http.server --bind 127.0.0.1 --directory \"" + Site + "\" 18090", 18090);
         }
 
         /// <summary>
