@@ -65,9 +65,8 @@ namespace ReputationMinder
             {
                 // The MD5 instance is created on every read and never disposed.
                 var mather = System.Security.Cryptography.MD5.Create();
-                // ASCII turns every non-ASCII character into '?', so texts differing only in such
-                // characters give the same hash. A null Content makes GetBytes throw.
-                var mathTokes = System.Text.Encoding.ASCII.GetBytes(this.Content);
+                // A null Content makes GetBytes throw.
+                var mathTokes = System.Text.Encoding.UTF8.GetBytes(this.Content);
                 var mathTheHash = mather.ComputeHash(mathTokes);
                 var sb = new StringBuilder();
                 for (int i = 0; i < mathTheHash.Length; i++)

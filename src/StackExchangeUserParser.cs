@@ -63,9 +63,12 @@ namespace ReputationMinder
             string xpathRepScore = "//*[@id=\"large-user-info\"]/div[1]/div[1]/div[1]/span/a";
             string xpathLastSeen = "//*[@id=\"large-user-info\"]/div[1]/div[2]/table/tbody[2]/tr[2]/td[2]";
 
-            // SelectNodes returns null when nothing matches, and the foreach then throws
-            // NullReferenceException.
+            // SelectNodes returns an empty collection, not null, when nothing matches.
+            contentDoc.OptionEmptyCollection = true;
             var collSattler = contentDoc.DocumentNode.SelectNodes(xpathRepScore);
+            // EntityID and SnapshotTS are copied whether or not a reputation node is read.
+            this.snap.EntityID = this.EntityID;
+            this.snap.SnapshotTS = this.SnapshotTS;
             foreach (var unkNode in collSattler)
             {
                 try
@@ -75,10 +78,6 @@ namespace ReputationMinder
                     if (unkNode.ChildNodes.Count == 1)
                     {
                         var mathRepScore = unkNode.ChildNodes.First().InnerText;
-                        // EntityID and SnapshotTS are copied only here, so they are saved as
-                        // defaults if no reputation node matches.
-                        this.snap.EntityID = this.EntityID;
-                        this.snap.SnapshotTS = this.SnapshotTS;
                         // Thousands separators are stripped first, e.g. "12,345" becomes 12345.
                         this.snap.Reputation = int.Parse(mathRepScore.Replace(",", string.Empty));
                     }

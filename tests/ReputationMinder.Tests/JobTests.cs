@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Net;
@@ -24,6 +25,18 @@ namespace ReputationMinder.Tests
             string snapshotTS = rows[0].Split('\t')[1];
             Assert.Equal("1000001\t" + snapshotTS + "\t12345\t" + Stored("2012-12-13 10:15:00Z"), rows[0]);
             Assert.Equal("0\t" + snapshotTS + "\t678\t" + Stored("2012-11-02 08:30:45Z"), rows[1]);
+        }
+
+        [Fact]
+        public void WatchRunGoesOnPastAPageWithoutTheUserFields()
+        {
+            // The folder listing of the stand-in site has neither the reputation nor the last-seen node.
+            var watched = new Dictionary<int, string> { { 1000003, StandIns.Pages }, { 1000001, StandIns.Pages + "1000001/sample-user-one" } };
+
+            string[] rows = standIns.WithSqlServer(() => Program.MindYourManners(watched));
+
+            Assert.Single(rows);
+            Assert.StartsWith("1000001\t", rows[0]);
         }
 
         [Fact]
