@@ -14,23 +14,20 @@ namespace ReputationMinder
             Properties.Settings settingsMan = new Properties.Settings();
             Dictionary<int, string> pairings = new Dictionary<int, string>();
 
-            int mathUserID = 0;
-            string mathUrl = string.Empty;
+            int userID = 0;
 
-            var thumbTack = settingsMan.WatchList;
-            string[] workSplit;
+            string[] idAndUrl;
             // Entries are separated by ';' and each entry is "id|url". A trailing ';' leaves an
-            // empty entry, and then workSplit[1] throws IndexOutOfRangeException.
-            foreach (string moveMoney in thumbTack.Split(';'))
+            // empty entry, and then idAndUrl[1] throws IndexOutOfRangeException.
+            foreach (string entry in settingsMan.WatchList.Split(';'))
             {
-                workSplit = moveMoney.Split('|');
+                idAndUrl = entry.Split('|');
                 // An id that does not parse becomes 0.
-                int.TryParse(workSplit[0], out mathUserID);
-                mathUrl = workSplit[1];
+                int.TryParse(idAndUrl[0], out userID);
                 // Add throws ArgumentException on a duplicate id, including two unparseable ids
                 // that both become 0.
-                pairings.Add(mathUserID, mathUrl);
-                Console.WriteLine(moveMoney);
+                pairings.Add(userID, idAndUrl[1]);
+                Console.WriteLine(entry);
             }
 
             MindYourManners(pairings);
@@ -42,21 +39,21 @@ namespace ReputationMinder
         /// <param name="watched">The watch.</param>
         public static void MindYourManners(Dictionary<int, string> watched)
         {
-            UrlRetriever yourPants = null;
-            SlimResponse yourShorts;
-            StackExchangeUserParser yourStuff = null;
+            UrlRetriever retriever = null;
+            SlimResponse page;
+            StackExchangeUserParser parser = null;
             // Taken once so every entity in this run shares the same snapshot timestamp.
             var rightNow = DateTime.Now;
 
             foreach (var watchedEntity in watched)
             {
-                yourPants = new UrlRetriever();
+                retriever = new UrlRetriever();
                 // A network or HTTP error here throws and stops the remaining entities.
-                yourShorts = yourPants.ScrapePage(watchedEntity.Value);
-                yourStuff = new StackExchangeUserParser(yourShorts.Content);
-                yourStuff.SnapshotTS = rightNow;
-                yourStuff.EntityID = watchedEntity.Key;
-                yourStuff.Parse();
+                page = retriever.ScrapePage(watchedEntity.Value);
+                parser = new StackExchangeUserParser(page.Content);
+                parser.SnapshotTS = rightNow;
+                parser.EntityID = watchedEntity.Key;
+                parser.Parse();
             }
         }
     }
