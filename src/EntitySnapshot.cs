@@ -10,7 +10,7 @@ namespace ReputationMinder
         private int entityId;
 
         /// <summary>
-        ///     Gets or sets the math for entity identifier.
+        ///     Gets or sets the entity identifier.
         /// </summary>
         /// <value>
         ///     The entity identifier.
@@ -24,7 +24,7 @@ namespace ReputationMinder
         private DateTime snapshotTS;
 
         /// <summary>
-        ///     Gets or sets the math for snapshot database timestamp.
+        ///     Gets or sets the snapshot database timestamp.
         /// </summary>
         /// <value>
         ///     The snapshot database timestamp.
@@ -38,7 +38,7 @@ namespace ReputationMinder
         private int reputation;
 
         /// <summary>
-        ///     Gets or sets the math for reputation
+        ///     Gets or sets the reputation
         /// </summary>
         /// <value>
         ///     The reputation.
@@ -52,7 +52,7 @@ namespace ReputationMinder
         private DateTime lastSeen;
 
         /// <summary>
-        ///     Gets or sets the math for last seen.
+        ///     Gets or sets the last seen time.
         /// </summary>
         /// <value>
         ///     Used to hold the last seen online timestamp.
@@ -71,42 +71,37 @@ namespace ReputationMinder
             // A fresh settings object reads the current configured values; the connection string
             // comes from the user-scoped ConnectionManager setting.
             Properties.Settings settingsMan = new Properties.Settings();
-            string connMan = string.Empty;
-            connMan = settingsMan.ConnectionManager;
+            string connMan = settingsMan.ConnectionManager;
 
             // The using block closes the connection even when the procedure call throws.
             using (var conn = new System.Data.SqlClient.SqlConnection(connMan))
             {
                 try
                 {
-                    System.Data.SqlClient.SqlCommand cmd = null;
                     conn.Open();
                     // The procedure is expected to accept exactly the four parameters added below,
                     // matched by name.
-                    cmd = new System.Data.SqlClient.SqlCommand("dbo.EntitySnapshotAdd");
+                    var cmd = new System.Data.SqlClient.SqlCommand("dbo.EntitySnapshotAdd");
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
                     cmd.Connection = conn;
-                    System.Data.SqlClient.SqlParameterCollection mockery = null;
-                    mockery = cmd.Parameters;
 
-                    System.Data.SqlClient.SqlParameter mock1 = null;
-                    mock1 = new System.Data.SqlClient.SqlParameter("@EntityID", System.Data.SqlDbType.Int);
-                    mock1.Value = EntityID;
-                    mockery.Add(mock1);
+                    var parameter = new System.Data.SqlClient.SqlParameter("@EntityID", System.Data.SqlDbType.Int);
+                    parameter.Value = EntityID;
+                    cmd.Parameters.Add(parameter);
 
                     // SqlDbType.DateTime holds years 1753 to 9999 only, so an unset DateTime (year
                     // 1) fails when the command runs.
-                    mock1 = new System.Data.SqlClient.SqlParameter("@SnapshotTS", System.Data.SqlDbType.DateTime);
-                    mock1.Value = SnapshotTS;
-                    mockery.Add(mock1);
+                    parameter = new System.Data.SqlClient.SqlParameter("@SnapshotTS", System.Data.SqlDbType.DateTime);
+                    parameter.Value = SnapshotTS;
+                    cmd.Parameters.Add(parameter);
 
-                    mock1 = new System.Data.SqlClient.SqlParameter("@Reputation", System.Data.SqlDbType.Int);
-                    mock1.Value = Reputation;
-                    mockery.Add(mock1);
+                    parameter = new System.Data.SqlClient.SqlParameter("@Reputation", System.Data.SqlDbType.Int);
+                    parameter.Value = Reputation;
+                    cmd.Parameters.Add(parameter);
 
-                    mock1 = new System.Data.SqlClient.SqlParameter("@LastSeen", System.Data.SqlDbType.DateTime);
-                    mock1.Value = LastSeen;
-                    mockery.Add(mock1);
+                    parameter = new System.Data.SqlClient.SqlParameter("@LastSeen", System.Data.SqlDbType.DateTime);
+                    parameter.Value = LastSeen;
+                    cmd.Parameters.Add(parameter);
 
                     // Runs once per call, so calling Save twice stores two rows for the same
                     // snapshot.
