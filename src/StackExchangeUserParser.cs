@@ -28,7 +28,7 @@ namespace ReputationMinder
         private DateTime snapshotTS;
 
         /// <summary>
-        ///     Gets or sets the math for snapshot database timestamp.
+        ///     Gets or sets the snapshot database timestamp.
         /// </summary>
         /// <value>
         ///     The snapshot database timestamp.
@@ -42,7 +42,7 @@ namespace ReputationMinder
         private int entityID;
 
         /// <summary>
-        ///     Gets or sets the math for entity identifier.
+        ///     Gets or sets the entity identifier.
         /// </summary>
         /// <value>
         ///     The entity identifier.
@@ -65,21 +65,20 @@ namespace ReputationMinder
 
             // SelectNodes returns an empty collection, not null, when nothing matches.
             contentDoc.OptionEmptyCollection = true;
-            var collSattler = contentDoc.DocumentNode.SelectNodes(xpathRepScore);
+            var nodes = contentDoc.DocumentNode.SelectNodes(xpathRepScore);
             // EntityID and SnapshotTS are copied whether or not a reputation node is read.
             this.snap.EntityID = this.EntityID;
             this.snap.SnapshotTS = this.SnapshotTS;
-            foreach (var unkNode in collSattler)
+            foreach (var node in nodes)
             {
                 try
                 {
                     // Only a link holding exactly one child node is read; otherwise the reputation
                     // stays 0.
-                    if (unkNode.ChildNodes.Count == 1)
+                    if (node.ChildNodes.Count == 1)
                     {
-                        var mathRepScore = unkNode.ChildNodes.First().InnerText;
                         // Thousands separators are stripped first, e.g. "12,345" becomes 12345.
-                        this.snap.Reputation = int.Parse(mathRepScore.Replace(",", string.Empty));
+                        this.snap.Reputation = int.Parse(node.ChildNodes.First().InnerText.Replace(",", string.Empty));
                     }
                 }
                 catch (Exception ex)
@@ -89,19 +88,17 @@ namespace ReputationMinder
                 }
             }
 
-            collSattler = contentDoc.DocumentNode.SelectNodes(xpathLastSeen);
-            foreach (var unkNode in collSattler)
+            nodes = contentDoc.DocumentNode.SelectNodes(xpathLastSeen);
+            foreach (var node in nodes)
             {
                 try
                 {
                     // Reads the cell's second attribute by position, not by name, and expects it
                     // to hold a date string.
-                    Console.WriteLine(unkNode.Attributes[1].Value);
-                    var mathLastSeen = unkNode.Attributes[1].Value;
+                    Console.WriteLine(node.Attributes[1].Value);
                     // DateTime.Parse uses the current culture, so the result depends on the
                     // machine's regional settings.
-                    var mathLastSeenDT = DateTime.Parse(mathLastSeen);
-                    this.snap.LastSeen = mathLastSeenDT;
+                    this.snap.LastSeen = DateTime.Parse(node.Attributes[1].Value);
                 }
                 catch (Exception ex)
                 {
