@@ -14,7 +14,7 @@ namespace ReputationMinder
         private string content;
 
         /// <summary>
-        ///     Gets or sets the math.
+        ///     Gets or sets the content.
         /// </summary>
         /// <value>
         ///     The content.
@@ -28,7 +28,7 @@ namespace ReputationMinder
         private System.Net.HttpStatusCode statusCode;
 
         /// <summary>
-        ///     Gets or sets the code for status.
+        ///     Gets or sets the status code.
         /// </summary>
         /// <value>
         ///     The status code.
@@ -42,7 +42,7 @@ namespace ReputationMinder
         private long contentLength;
 
         /// <summary>
-        ///     Gets or sets the math for length.
+        ///     Gets or sets the length of the content.
         /// </summary>
         /// <value>
         ///     The length of the content.
@@ -64,16 +64,16 @@ namespace ReputationMinder
             get
             {
                 // The MD5 instance is created on every read and never disposed.
-                var mather = System.Security.Cryptography.MD5.Create();
+                var md5 = System.Security.Cryptography.MD5.Create();
                 // A null Content makes GetBytes throw.
-                var mathTokes = System.Text.Encoding.UTF8.GetBytes(this.Content);
-                var mathTheHash = mather.ComputeHash(mathTokes);
+                var bytes = System.Text.Encoding.UTF8.GetBytes(this.Content);
+                var hash = md5.ComputeHash(bytes);
                 var sb = new StringBuilder();
-                for (int i = 0; i < mathTheHash.Length; i++)
+                for (int i = 0; i < hash.Length; i++)
                 {
                     // "X2" gives two uppercase hex digits per byte, so the 16-byte MD5 gives a
                     // 32-character string.
-                    sb.Append(mathTheHash[i].ToString("X2"));
+                    sb.Append(hash[i].ToString("X2"));
                 }
 
                 return sb.ToString();

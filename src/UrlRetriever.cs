@@ -34,7 +34,6 @@ namespace ReputationMinder
         /// <returns></returns>
         public ReputationMinder.SlimResponse ScrapePage(string url)
         {
-            string content = string.Empty;
             request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(url);
             // The reputation URL's content depends on the site accepting this user agent.
             request.UserAgent = "NCSA_Mosaic/2.0 (Windows 3.1)";
@@ -48,10 +47,8 @@ namespace ReputationMinder
                 using (System.IO.Stream responseStream = response.GetResponseStream())
                 using (System.IO.StreamReader reader = new System.IO.StreamReader(responseStream))
                 {
-                    content = reader.ReadToEnd();
+                    yourResponse.Content = reader.ReadToEnd();
                 }
-
-                yourResponse.Content = content;
             }
 
             return yourResponse;
